@@ -16,14 +16,19 @@ namespace Rendario.Stitching.ServiceInterfaces
         /// </summary>
         public StitchingOptions()
         {
+            SetDefaults(default(StreamingContext));
+        }
+
+        /// <summary>
+        /// Sets the defaults, also where the data contract serializer builds the object without its constructor.
+        /// </summary>
+        [OnDeserializing]
+        private void SetDefaults(StreamingContext context)
+        {
             // Set defaults for server-side initialization
             EnableBlending = true;
             // Zero is written out although it is already the int default, so the pixel width needs
-            // no explicit value from the client. These defaults apply only on construction; the
-            // data contract serializer does not run constructors, so a StitchingOptions
-            // deserialized on the service side gets false for EnableBlending when the sender omits
-            // it, not true. Any new default set here follows the same rule and holds only where
-            // the object is built with new.
+            // no explicit value from the client.
             ImagePixelWidth = 0;
         }
 
