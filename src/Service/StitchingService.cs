@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using Rendario.Stitching.Algorithms;
+using Rendario.Stitching.Algorithms.Alignment;
 using Rendario.Stitching.ServiceInterfaces;
 using Rendario.Stitching.Types;
 
@@ -19,13 +21,29 @@ namespace Rendario.Stitching.Service
         /// <inheritdoc />
         public void RegisterAllImages(TileSet tileSet, RegistrationOptions option)
         {
-            Run(StitchManagerState.Registering, progress => new ImageRegistrationResults(), (callback, results) => callback.RegistrationCompleted(results));
+            var aligner = new BorderOverlapAligner(option.TypeOfImageData);
+            Run(StitchManagerState.Registering, progress => new ImageRegistrationResults
+            {
+                TileSet = tileSet,
+                Registrations = aligner.Register(tileSet, tileSet.Images.SelectMany(i => new[] { AdjacentPosition.Right, AdjacentPosition.Bottom }
+                    .Select(n => new TileRegistration { Column = i.Column, Row = i.Row, Neighbor = n })), progress)
+            }, (callback, results) => callback.RegistrationCompleted(results));
         }
 
         /// <inheritdoc />
         public void RegisterSingleImage(TileSet tileSet, TileRegistrationCollection existingRegistrations, int column, int row, AdjacentPosition[] neighborsToRegister, RegistrationOptions option)
         {
-            Run(StitchManagerState.Registering, progress => new ImageRegistrationResults(), (callback, results) => callback.RegistrationCompleted(results));
+            var aligner = new BorderOverlapAligner(option.TypeOfImageData);
+            Run(StitchManagerState.Registering, progress =>
+            {
+                var neighbors = neighborsToRegister == null || neighborsToRegister.Length == 0 ? (AdjacentPosition[])Enum.GetValues(typeof(AdjacentPosition)) : neighborsToRegister;
+                var registered = aligner.Register(tileSet, neighbors.Select(n => new TileRegistration { Column = column, Row = row, Neighbor = n }), progress);
+                Func<TileRegistration, TileSetImage[]> pair = r => new[] { tileSet.Images[r.Column, r.Row], BorderOverlapAligner.GetNeighbor(tileSet.Images, r) };
+                var registrations = new TileRegistrationCollection();
+                registrations.AddRange((existingRegistrations ?? new TileRegistrationCollection()).Where(e => !registered.Any(r => !pair(r).Except(pair(e)).Any())));
+                registrations.AddRange(registered);
+                return new ImageRegistrationResults { TileSet = tileSet, Registrations = registrations };
+            }, (callback, results) => callback.RegistrationCompleted(results));
         }
 
         /// <inheritdoc />
