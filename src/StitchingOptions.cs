@@ -19,9 +19,6 @@ namespace Rendario.Stitching.ServiceInterfaces
             SetDefaults(default(StreamingContext));
         }
 
-        /// <summary>
-        /// Sets the defaults, also where the data contract serializer builds the object without its constructor.
-        /// </summary>
         [OnDeserializing]
         private void SetDefaults(StreamingContext context)
         {
