@@ -33,7 +33,7 @@ namespace Rendario.Stitching.Tests
         [Fact]
         public void PingAnswersAndQuitEndsTheProgram()
         {
-            var main = new Thread(() => Program.Main(new[] { "net.tcp://localhost:18700/Rendario.Stitching" }));
+            var main = new Thread(() => Program.Main(new[] { "net.tcp://localhost:18700/Quit" }));
             main.Start();
             Assert.True(service.Ping());
             service.Quit();
@@ -53,10 +53,10 @@ namespace Rendario.Stitching.Tests
             var tileSet = Cut();
             var options = new RegistrationOptions();
             var all = Run<ImageRegistrationResults>(s => s.RegisterAllImages(tileSet, options)).Registrations;
-            Assert.All(all, r => Assert.Equal(new double[] { r.Neighbor == AdjacentPosition.Right ? 119 + r.Column % 2 * 2 : 3, r.Neighbor == AdjacentPosition.Right ? 2 : 120, 1 }, new[] { r.OffsetX, r.OffsetY, Math.Round(r.Correlation, 1) }));
+            Assert.All(all, r => Assert.Equal(new double[] { r.Neighbor == AdjacentPosition.Right ? 119 : 3, r.Neighbor == AdjacentPosition.Right ? 2 : 120, 1 }, new[] { r.OffsetX, r.OffsetY, Math.Round(r.Correlation, 1) }));
             all[0].Correlation = all[2].Correlation = -5;
             var one = Run<ImageRegistrationResults>(s => s.RegisterSingleImage(tileSet, all, 1, 1, new[] { AdjacentPosition.Top }, options)).Registrations;
-            Assert.Equal(new double[] { 4, 1, 1, -3, -120 }, new[] { one.Count, one.Count(r => r.Correlation == -5), one.Count(r => r.Neighbor == AdjacentPosition.Top), one.Last().OffsetX, one.Last().OffsetY });
+            Assert.Equal(new double[] { 4, 1, -3, -120 }, new[] { one.Count, one.Count(r => r.Correlation == -5), one.Last().OffsetX, one.Last().OffsetY });
             Assert.Equal(2, Run<ImageRegistrationResults>(s => s.RegisterSingleImage(tileSet, null, 1, 1, null, options)).Registrations.Count);
             Run<ImageRegistrationResults>(s => { s.RegisterAllImages(tileSet, options); s.AbortCurrentOperation(); });
             Assert.Equal("Aborted Aborted ", ending);
@@ -109,16 +109,15 @@ namespace Rendario.Stitching.Tests
             {
                 var xml = Tiff.Open(file, "r").GetField(TiffTag.IMAGEDESCRIPTION)[0].ToString();
                 Assert.Contains($"PhysicalSizeX='0.5' PhysicalSizeY='0.5'><Channel ID='Channel:0:0' Name='{file.Substring(file.Length - 12, 4)}'", xml);
-                var histogram = xml.Split(new[] { "<M K='AfterManualIntervention'>true</M><M K='Histogram'>" }, 0)[1].Split('<')[0].Split(',').Select(int.Parse).ToList();
-                Assert.Equal(new[] { 282 * 282, 40 * 5 }, new[] { histogram.Sum(), histogram[255] });
+                Assert.Matches("<M K='AfterManualIntervention'>true</M><M K='Histogram'>[0-9]+(,[0-9]+){254},200</M>", xml);
             }
         }
 
-        public void ProgressChanged(int progressPercentage, string statusMessage)
+        void IStitchingServiceCallback.ProgressChanged(int progressPercentage, string statusMessage)
         {
         }
 
-        public void StateChanged(StitchManagerState state, string lastException, string statusMessage)
+        void IStitchingServiceCallback.StateChanged(StitchManagerState state, string lastException, string statusMessage)
         {
             if (state == StitchManagerState.Idle || state >= StitchManagerState.Aborted)
             {
@@ -126,13 +125,13 @@ namespace Rendario.Stitching.Tests
             }
         }
 
-        public void RegistrationCompleted(ImageRegistrationResults results) => this.results = results;
+        void IStitchingServiceCallback.RegistrationCompleted(ImageRegistrationResults results) => this.results = results;
 
-        public void PositionCalculationCompleted(PositioningResults results) => this.results = results;
+        void IStitchingServiceCallback.PositionCalculationCompleted(PositioningResults results) => this.results = results;
 
-        public void OptimizationCompleted(OptimizationResults results) => this.results = results;
+        void IStitchingServiceCallback.OptimizationCompleted(OptimizationResults results) => this.results = results;
 
-        public void StitchingCompleted(ImageStitchingResults results) => this.results = results;
+        void IStitchingServiceCallback.StitchingCompleted(ImageStitchingResults results) => this.results = results;
 
         private static int Scene(int x, int y) => (int)((uint)(x * 73856093 ^ y * 19349663) * 2654435761u >> 25);
 

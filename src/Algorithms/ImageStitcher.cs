@@ -46,10 +46,11 @@ namespace Rendario.Stitching.Algorithms
                     continue;
                 }
 
+                var ome = format == StitchedFileFormat.OMETiff;
                 var fifth = width * pixelWidth / 5;
                 var power = Math.Pow(10, Math.Floor(Math.Log10(fifth)));
                 int length = (int)(new[] { 5, 2, 1 }.Select(f => f * power).First(l => l <= fifth) / pixelWidth), thickness = Math.Max(1, height / 50);
-                for (var i = 0; i < length * thickness && options.EnableScaleBar && format == StitchedFileFormat.OMETiff; i++)
+                for (var i = 0; i < length * thickness && options.EnableScaleBar && ome; i++)
                 {
                     pixels[width - thickness - length + i % length, height - 2 * thickness + i / length] = 255;
                 }
@@ -66,7 +67,7 @@ namespace Rendario.Stitching.Algorithms
                     tiff.SetField(TiffTag.IMAGELENGTH, height);
                     tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
                     tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
-                    if (format == StitchedFileFormat.OMETiff)
+                    if (ome)
                     {
                         tiff.SetField(TiffTag.IMAGEDESCRIPTION, FormattableString.Invariant($"<OME xmlns='http://www.openmicroscopy.org/Schemas/OME/2016-06'><Image ID='Image:0'><Pixels ID='Pixels:0' DimensionOrder='XYCZT' Type='uint8' SizeX='{width}' SizeY='{height}' SizeC='1' SizeZ='1' SizeT='1' PhysicalSizeX='{pixelWidth}' PhysicalSizeY='{pixelHeight}'><Channel ID='Channel:0:0' Name='{SecurityElement.Escape(channel.ChannelParameters?.Name)}'/><TiffData/></Pixels></Image><StructuredAnnotations><MapAnnotation ID='Annotation:0'><Value>")
                             + $"<M K='AfterManualIntervention'>{options.AfterManualIntervention.ToString().ToLower()}</M>" + (flattened ? $"<M K='RealNumChannels'>{options.RealNumChannels}</M>" : "")
@@ -104,10 +105,10 @@ namespace Rendario.Stitching.Algorithms
                 var gain = options.NormalizeBrightness ? mean / intensities.Cast<double>().Average() : 1;
                 for (var i = 0; i < intensities.Length; i++)
                 {
-                    int x = i % bounds.Width, y = i / bounds.Width;
+                    int x = i % bounds.Width, y = i / bounds.Width, left = bounds.X + x, top = bounds.Y + y;
                     var edge = options.EnableBlending ? Math.Min(Math.Min(x, bounds.Width - 1 - x), Math.Min(y, bounds.Height - 1 - y)) + 1 : 1;
-                    sum[bounds.X + x, bounds.Y + y] = (options.EnableBlending ? sum[bounds.X + x, bounds.Y + y] : 0) + edge * gain * intensities[x, y];
-                    weight[bounds.X + x, bounds.Y + y] = (options.EnableBlending ? weight[bounds.X + x, bounds.Y + y] : 0) + edge;
+                    sum[left, top] = (options.EnableBlending ? sum[left, top] : 0) + edge * gain * intensities[x, y];
+                    weight[left, top] = (options.EnableBlending ? weight[left, top] : 0) + edge;
                 }
             }
 

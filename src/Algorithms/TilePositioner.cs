@@ -34,13 +34,13 @@ namespace Rendario.Stitching.Algorithms
                 .Where(l => l.Tile?.IsPositionValid == true && l.Neighbor?.IsPositionValid == true).ToList();
             for (var pass = 1; pass <= numberOfPasses; pass++)
             {
-                foreach (var image in tileSet.Images.Where(i => i.IsPositionValid && i != tileSet.Images[0, 0]))
+                foreach (var image in tileSet.Images.Where(i => i != tileSet.Images[0, 0] && links.Any(l => l.Tile == i || l.Neighbor == i)))
                 {
                     var estimates = links.Where(l => l.Tile == image || l.Neighbor == image)
                         .Select(l => l.Tile == image ? (X: l.Neighbor.X - l.r.OffsetX * tileSet.PixelWidth, Y: l.Neighbor.Y - l.r.OffsetY * tileSet.PixelHeight)
                             : (X: l.Tile.X + l.r.OffsetX * tileSet.PixelWidth, Y: l.Tile.Y + l.r.OffsetY * tileSet.PixelHeight)).ToList();
-                    image.X = estimates.Count > 0 ? estimates.Average(e => e.X) : image.X;
-                    image.Y = estimates.Count > 0 ? estimates.Average(e => e.Y) : image.Y;
+                    image.X = estimates.Average(e => e.X);
+                    image.Y = estimates.Average(e => e.Y);
                 }
 
                 progress(100 * pass / numberOfPasses, $"Pass {pass}");

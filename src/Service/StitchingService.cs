@@ -58,23 +58,31 @@ namespace Rendario.Stitching.Service
             abortRequested = false;
             new Thread(() =>
             {
-                Log(state + " started");
-                callback.StateChanged(state, null, state.ToString());
-                string error = null;
-                var results = new T { OperationResults = TileSetWorkerResults.Aborted };
                 try
                 {
-                    results = work((percent, message) => callback.ProgressChanged(percent, abortRequested ? throw new OperationCanceledException() : message));
+                    Log(state + " started");
+                    callback.StateChanged(state, null, state.ToString());
+                    string error = null;
+                    var results = new T { OperationResults = TileSetWorkerResults.Aborted };
+                    try
+                    {
+                        results = work((percent, message) => callback.ProgressChanged(percent, abortRequested ? throw new OperationCanceledException() : message));
+                    }
+                    catch (Exception e)
+                    {
+                        error = e is OperationCanceledException ? null : e.Message;
+                        results.OperationResults = error == null ? TileSetWorkerResults.Aborted : TileSetWorkerResults.Failed;
+                    }
+
+                    Log(state + " ended: " + results.OperationResults + " " + error);
+                    completed(results);
+                    callback.StateChanged(new[] { StitchManagerState.Idle, StitchManagerState.Error, StitchManagerState.Aborted }[(int)results.OperationResults], error, state.ToString());
                 }
                 catch (Exception e)
                 {
-                    error = e is OperationCanceledException ? null : e.Message;
-                    results.OperationResults = error == null ? TileSetWorkerResults.Aborted : TileSetWorkerResults.Failed;
+                    // A client that went away must not take the service down.
+                    Console.WriteLine(e.Message);
                 }
-
-                Log(state + " ended: " + results.OperationResults + " " + error);
-                completed(results);
-                callback.StateChanged(new[] { StitchManagerState.Idle, StitchManagerState.Error, StitchManagerState.Aborted }[(int)results.OperationResults], error, state.ToString());
             }) { IsBackground = true }.Start();
         }
 

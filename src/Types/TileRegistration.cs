@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Rendario.Stitching.Types
@@ -22,5 +23,10 @@ namespace Rendario.Stitching.Types
 
         [DataMember]
         public double Correlation { get; set; }
+    }
+
+    [CollectionDataContract]
+    public class TileRegistrationCollection : List<TileRegistration>
+    {
     }
 }

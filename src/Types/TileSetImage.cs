@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Rendario.Stitching.Types
@@ -22,5 +23,11 @@ namespace Rendario.Stitching.Types
 
         [DataMember]
         public bool IsPositionValid { get; set; }
+    }
+
+    [CollectionDataContract]
+    public class TileSetImageCover : List<TileSetImage>
+    {
+        public TileSetImage this[int column, int row] => Find(i => i.Column == column && i.Row == row);
     }
 }

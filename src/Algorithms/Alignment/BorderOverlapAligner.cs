@@ -24,11 +24,12 @@ namespace Rendario.Stitching.Algorithms.Alignment
         {
             using (var bitmap = (Bitmap)Image.FromFile(fileName))
             {
-                var intensities = new double[bitmap.Width, bitmap.Height];
+                var width = bitmap.Width;
+                var intensities = new double[width, bitmap.Height];
                 for (var i = 0; i < intensities.Length; i++)
                 {
-                    var color = bitmap.GetPixel(i % intensities.GetLength(0), i / intensities.GetLength(0));
-                    intensities[i % intensities.GetLength(0), i / intensities.GetLength(0)] = 0.299 * color.R + 0.587 * color.G + 0.114 * color.B;
+                    var color = bitmap.GetPixel(i % width, i / width);
+                    intensities[i % width, i / width] = 0.299 * color.R + 0.587 * color.G + 0.114 * color.B;
                 }
 
                 return intensities;
@@ -48,7 +49,7 @@ namespace Rendario.Stitching.Algorithms.Alignment
             {
                 var tile = LoadIntensities(tileSet.Images[registration.Column, registration.Row].FileName);
                 var neighbor = LoadIntensities(GetNeighbor(tileSet.Images, registration).FileName);
-                var horizontal = registration.Neighbor == AdjacentPosition.Left || registration.Neighbor == AdjacentPosition.Right;
+                var horizontal = (int)registration.Neighbor % 2 == 0;
                 var size = tile.GetLength(horizontal ? 0 : 1);
                 var nominal = (registration.Neighbor < AdjacentPosition.Right ? -1 : 1) * (size - (int)Math.Round(tileSet.Overlap * size));
                 var margin = (int)Math.Round(tileSet.Overlap * size / 2);
