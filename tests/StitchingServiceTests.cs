@@ -69,9 +69,9 @@ namespace Rendario.Stitching.Tests
         public void PositionsAreCalculatedOptimizedAndLogged()
         {
             var registrations = new TileRegistrationCollection();
-            foreach (var (column, row, neighbor, x, y) in new[] { (0, 0, 2, 100, 0), (0, 0, 3, 0, 80), (1, 0, 3, 0, 80), (0, 1, 2, 104, 0) })
+            foreach (var (column, row, neighbor, x, y) in new[] { (0, 0, AdjacentPosition.Right, 100, 0), (0, 0, AdjacentPosition.Bottom, 0, 80), (1, 0, AdjacentPosition.Bottom, 0, 80), (0, 1, AdjacentPosition.Right, 104, 0) })
             {
-                registrations.Add(new TileRegistration { Column = column, Row = row, Neighbor = (AdjacentPosition)neighbor, OffsetX = x, OffsetY = y, Correlation = 4 - registrations.Count });
+                registrations.Add(new TileRegistration { Column = column, Row = row, Neighbor = neighbor, OffsetX = x, OffsetY = y, Correlation = 4 - registrations.Count });
             }
 
             var tileSet = new TileSet { PixelWidth = 0.5, PixelHeight = 0.5, Images = new TileSetImageCover() };
